@@ -5,6 +5,7 @@ using Android.App;
 using Android.Content;
 using Android.Locations;
 using Android.Graphics;
+using Core.Node;
 
 namespace Core
 {

@@ -15,7 +15,7 @@ using Android.Support.V4.Content;
 using Android.Graphics.Drawables;
 using Android.Text;
 using Android.Text.Style;
-using Node;
+using Core.Node;
 using mobi.velrivo.utilities;
 using Android.Support.V4.View;
 using Java.Lang;
