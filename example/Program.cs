@@ -5,7 +5,11 @@
 using Android.App;
 
 var extras = new Dictionary<string, string>();
-Device.Boot(typeof(Core.CoreApplication).Assembly, Path.GetFullPath(Environment.GetEnvironmentVariable("DEVICE_DATA") ?? ".run/device"));
+string dataDir = Path.GetFullPath(Environment.GetEnvironmentVariable("DEVICE_DATA") ?? ".run/device");
+Device.Boot(typeof(Core.CoreApplication).Assembly, dataDir);
+// What the app writes to the console goes to the device's log, as it would to logcat.
+TextWriter screen = Console.Out;
+Console.SetOut(new StreamWriter(Path.Combine(Directory.CreateDirectory(dataDir).FullName, "logcat.txt")) { AutoFlush = true });
 string runtimeAuthHeader = null;
 for (int i = 1; i < args.Length; i++)
 {
@@ -23,13 +27,13 @@ Device.CreateApp();
 Device.Run(() => ((Core.CoreApplication)Device.App).RuntimeAuthHeader = runtimeAuthHeader);
 Device.Start(args[0], extras);
 Settle();
-Console.Write(Device.Print());
+screen.Write(Device.Print());
 
 string line;
 while ((line = Console.ReadLine()?.Trim()) != null && line != "quit")
 {
 	if (line == "") continue;
-	Console.WriteLine("> " + line);
+	screen.WriteLine("> " + line);
 	string[] words = line.Split(' ', 2);
 	string rest = words.Length > 1 ? words[1] : "";
 	bool found = true;
@@ -48,9 +52,9 @@ while ((line = Console.ReadLine()?.Trim()) != null && line != "quit")
 		case "wait": Thread.Sleep((int)(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture) * 1000)); break;
 		default: found = false; break;
 	}
-	if (!found) Console.WriteLine("not found: " + line);
+	if (!found) screen.WriteLine("not found: " + line);
 	Settle();
-	Console.Write(Device.Print());
+	screen.Write(Device.Print());
 }
 
 // Lets the UI queue, network answers and short animations finish before the screen is printed.

@@ -16,15 +16,16 @@ namespace Core
 		/// <summary>
 		/// Downloads the image (a relative URI is on the app's server), scales it to the given size and
 		/// sets it on the image view on the UI thread. With useCache the activity's BitmapCache keeps it
-		/// by URI and serves it next time.
+		/// by URI and size and serves it next time.
 		/// </summary>
 		public static async Task GetImageViewImage(Activity activity, ImageView imageView, string uri, int widthPx, int heightPx, bool useCache)
 		{
 			IDictionary<string, Bitmap> cache = ((ICoreActivity)activity).BitmapCache;
+			string key = uri + "@" + widthPx + "x" + heightPx;
 			Bitmap bitmap;
 			lock (cache)
 			{
-				cache.TryGetValue(uri, out bitmap);
+				cache.TryGetValue(key, out bitmap);
 			}
 			if (!useCache || bitmap == null)
 			{
@@ -37,7 +38,7 @@ namespace Core
 				{
 					lock (cache)
 					{
-						cache[uri] = bitmap;
+						cache[key] = bitmap;
 					}
 				}
 			}

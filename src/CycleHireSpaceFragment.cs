@@ -45,9 +45,8 @@ namespace Core
 			// Defined in CycleHireBaseFragment
 			View view = InitialiseBaseLayout(inflater, container, savedInstanceState);
 
-			// Density is cast to int before multiplying. Density 1.5 gives 200 px, and 2.0 gives
-			// 400 px.
-			LinearLayout.LayoutParams layoutParams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, (int)(200 * (int)Context.Resources.DisplayMetrics.Density + 0.5f));
+			// 200 dp in px, rounded. Density 1.5 gives 300 px, and 2.75 gives 550 px.
+			LinearLayout.LayoutParams layoutParams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, (int)(200 * Context.Resources.DisplayMetrics.Density + 0.5f));
 			view.LayoutParameters = layoutParams;
 
 			return view;

@@ -371,9 +371,7 @@ namespace Core
 		{
 			activeListFragment = TicketWalletListFragment.newInstance("active", 0);
 			availableListFragment = TicketWalletListFragment.newInstance("available", 1);
-			// The expired list is created with 3 while its page position is 2. The value is passed
-			// through as given.
-			expiredListFragment = TicketWalletListFragment.newInstance("expired", 3);
+			expiredListFragment = TicketWalletListFragment.newInstance("expired", 2);
 
 			adapter = new Adapter(SupportFragmentManager);
 			adapter.AddFragment(activeListFragment, app.Localisation.GetStringWithKey("Active"));
