@@ -253,6 +253,7 @@ namespace Android.App
 
 	public class Dialog : Java.Lang.Object
 	{
+		internal Context Owner;
 		public bool IsShowing => Device.Dialogs.Contains(this);
 		public void Show() { lock (Device.Dialogs) if (!IsShowing) Device.Dialogs.Add(this); }
 		public void Hide() => Dismiss();
@@ -261,7 +262,7 @@ namespace Android.App
 
 	public class ProgressDialog : Dialog
 	{
-		public ProgressDialog(Context context) { }
+		public ProgressDialog(Context context) { Owner = context; }
 		public string Message { get; private set; }
 		public bool Indeterminate { get; set; }
 		public void SetMessage(string message) => Message = message;

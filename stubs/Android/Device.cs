@@ -32,6 +32,8 @@ namespace Android.App
 		public static Activity Current => Activities.LastOrDefault();
 
 		internal static readonly List<Dialog> Dialogs = new List<Dialog>();
+		// A dialog shows over the activity it belongs to.
+		static List<Dialog> ShownDialogs() { lock (Dialogs) return Dialogs.Where(d => d.Owner == Current).ToList(); }
 		internal static Snackbar Snackbar;
 		static readonly List<string> events = new List<string>();
 		static IMenu openMenu;
@@ -302,7 +304,7 @@ namespace Android.App
 			else sb.AppendLine("== " + Current.Intent + (Current.themeId != 0 ? " theme=" + ResourceName("Style", Current.themeId) : "")
 				+ (Current.Window.Flags.HasFlag(WindowManagerFlags.Secure) ? " secure" : "") + " ==");
 			foreach (var (view, depth) in VisibleViews()) sb.AppendLine(new string(' ', depth * 2) + Describe(view));
-			lock (Dialogs) Dialogs.ForEach(d => sb.AppendLine(d.ToString()));
+			ShownDialogs().ForEach(d => sb.AppendLine(d.ToString()));
 			if (Snackbar != null) sb.AppendLine(Snackbar.ToString());
 			if (openMenu != null) sb.AppendLine("menu:" + string.Concat(((Menu)openMenu).Items.Where(i => i.IsVisible).Select(i => " [" + i.Title + "]")));
 			lock (events) { events.ForEach(e => sb.AppendLine(e)); events.Clear(); }
@@ -323,7 +325,7 @@ namespace Android.App
 				if (item != null) return Current.OnOptionsItemSelected(item) || true;
 			}
 			if (key == "up") return Current.OnOptionsItemSelected(new MenuItem { ItemId = Resource.Id.Home }) || true;
-			var dialog = Dialogs.OfType<AlertDialog>().LastOrDefault();
+			var dialog = ShownDialogs().OfType<AlertDialog>().LastOrDefault();
 			if (dialog != null)
 			{
 				if (dialog.Buttons.All(b => b.Key != key)) return false;
@@ -378,7 +380,7 @@ namespace Android.App
 		public static void Back() => Run(() =>
 		{
 			if (openMenu != null) openMenu = null;
-			else if (Dialogs.Count > 0) Dialogs.Last().Dismiss();
+			else if (ShownDialogs().Count > 0) ShownDialogs().Last().Dismiss();
 			else Current?.OnBackPressed();
 		});
 	}

@@ -44,7 +44,7 @@ namespace Core.Tests
 		{
 			string screen = "";
 			Device.WaitFor(() => texts.All((screen = Device.Print() + screen).Contains), 8000);
-			foreach (string text in texts) Assert.Contains(text, screen);
+			foreach (string text in texts) Assert.True(screen.Contains(text), text + " not in:\n" + Device.Print());
 			return screen;
 		}
 
