@@ -44,7 +44,7 @@ namespace Core
 
 		public void AddVoucherNodeFragments()
 		{
-			List<Voucher> vouchers = position == 0 ? App.ListActiveVouchers : position == 1 ? App.ListAvailableVouchers : App.ListExpiredVouchers;
+			List<Voucher> vouchers = new[] { App.ListActiveVouchers, App.ListAvailableVouchers, App.ListExpiredVouchers }[position];
 			limitListResults = listType == "expired" && !showWholeList && vouchers.Count > ExpiredListLimit;
 
 			float rowWidth = ((Base_ActionBarActivity)Activity).activityWidthPx;

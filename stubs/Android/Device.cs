@@ -164,7 +164,7 @@ namespace Android.App
 		}
 
 		// The app's Application subclass, created once per process.
-		public static void CreateApp() => RunOnUiThread(() =>
+		public static void CreateApp() => Run(() =>
 		{
 			if (App != null) return;
 			App = (Application)Activator.CreateInstance(AppAssembly.GetTypes().First(t => t.IsSubclassOf(typeof(Application))));

@@ -220,6 +220,13 @@ namespace Android.Support.V7.Widget
 		public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public string Title { get; set; }
 		internal bool ShowTitle = true;
+
+		// A shown title takes an action bar's height, 56 dp.
+		protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+		{
+			base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
+			if (ShowTitle && Title != null) SetMeasuredDimension(MeasuredWidth, Math.Max(MeasuredHeight, ResolveSize((int)(56 * Device.Density + 0.5f), heightMeasureSpec)));
+		}
 	}
 }
 

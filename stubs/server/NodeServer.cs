@@ -3,7 +3,7 @@
 //   GET  vouchers?since=T   the vouchers changed since T (Authorization header required)
 //   POST activate           records activateddt/todt on the voucher; answers a node named OK
 //   POST navaction          the node whose tags hold every posted key and value, then its children
-//   POST node/<id>          the node, then its children; posted values for its children filter them by name
+//   POST node/<id>          the node, then its children; values posted for its search boxes filter them by name
 //   GET  images/<file>      the image file
 using System.Net;
 using System.Text;
@@ -111,8 +111,9 @@ public class NodeServer
 		JsonArray nodes = Load("nodes.json");
 		JsonNode node = nodes.FirstOrDefault(n => Field(n, "ID") == id);
 		if (node == null) return null;
-		// Values posted for the node's own children (its search boxes) filter the other children by name.
-		var searches = form.Where(f => nodes.Any(n => Field(n, "ParentID") == id && Field(n, "ID") == f.Key) && Field(form, f.Key) != "").ToList();
+		// Values posted for the node's search boxes (children that post back to this part) filter the other children by name.
+		var searches = form.Where(f => Field(form, f.Key) != "" && nodes.Any(n => Field(n, "ParentID") == id && Field(n, "ID") == f.Key
+			&& n["Tags"]?["Style.Cell.PostbackUri"]?.GetValue<string>() == "node/" + id)).ToList();
 		return WithChildren(nodes, node, child => searches.Count == 0
 			|| (searches.All(s => s.Key != Field(child, "ID")) && searches.Any(s => Field(child, "Name").Contains(Field(form, s.Key), StringComparison.OrdinalIgnoreCase))));
 	}

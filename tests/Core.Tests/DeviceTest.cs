@@ -39,13 +39,13 @@ namespace Core.Tests
 			Device.WaitIdle();
 		}
 
-		// Waits until the screen print holds every text, and returns it.
+		// Waits until the screen prints since the call hold every text, and returns the last print.
 		protected static string ScreenWith(params string[] texts)
 		{
-			string screen = "";
-			Device.WaitFor(() => texts.All((screen = Device.Print() + screen).Contains), 8000);
-			foreach (string text in texts) Assert.True(screen.Contains(text), text + " not in:\n" + Device.Print());
-			return screen;
+			string seen = "", last = "";
+			Device.WaitFor(() => texts.All((seen += last = Device.Print()).Contains), 8000);
+			foreach (string text in texts) Assert.True(seen.Contains(text), text + " not in:\n" + last);
+			return last;
 		}
 
 		public void Dispose() => Device.Boot(typeof(CoreApplication).Assembly, DeviceData);
