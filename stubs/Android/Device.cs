@@ -57,11 +57,14 @@ namespace Android.App
 			ResourcesDir = Path.Combine(AppContext.BaseDirectory, "Resources");
 			AssetsDir = Path.Combine(AppContext.BaseDirectory, "Assets");
 			Network = "online";
-			Run(() =>
-			{
-				foreach (Activity activity in Activities.ToList()) Guard(() => { if (activity.resumed) Pause(activity); activity.PerformDestroy(); });
-				App = null; Activities.Clear(); Dialogs.Clear(); events.Clear(); Snackbar = null; openMenu = null;
-			});
+			Run(() => { EndProcess(); events.Clear(); });
+		}
+
+		// Ends the app's activities, so that their timers stop, and forgets the app.
+		static void EndProcess()
+		{
+			foreach (Activity activity in Activities.ToList()) Guard(() => { if (activity.resumed) Pause(activity); activity.PerformDestroy(); });
+			App = null; Activities.Clear(); Dialogs.Clear(); Snackbar = null; openMenu = null;
 		}
 
 		public static void SetPref(string key, string value) => new SharedPreferences().PutString(key, value).Commit();
@@ -223,9 +226,7 @@ namespace Android.App
 				var activity = Current;
 				var state = new Bundle();
 				activity.PerformSaveInstanceState(state);
-				Activities.Clear();
-				Dialogs.Clear();
-				App = null;
+				EndProcess();
 				Launch(activity.Intent, state);
 			});
 		}

@@ -48,6 +48,10 @@ namespace Core.Tests
 			return last;
 		}
 
-		public void Dispose() => Device.Boot(typeof(CoreApplication).Assembly, DeviceData);
+		public void Dispose()
+		{
+			Device.Boot(typeof(CoreApplication).Assembly, DeviceData);
+			try { Directory.Delete(DeviceData, true); } catch (IOException) { }
+		}
 	}
 }
