@@ -12,7 +12,7 @@ namespace Core.Tests
 		static INode Node(string json) => BaseNode.FromJson(JObject.Parse(json));
 
 		[Fact]
-		public void StoreAddsAllOrNoneInATransactionDeletesChildrenAndSurvivesARestart()
+		public async System.Threading.Tasks.Task StoreAddsAllOrNoneInATransactionDeletesChildrenAndSurvivesARestart()
 		{
 			Device.CreateApp();
 			NodeStore store = App.NodeStore;
@@ -21,7 +21,7 @@ namespace Core.Tests
 			store.Add(new[] { Node("{'ID':'v1','Type':'Voucher','Name':'new','Tags':{'k':'v'}}"), Node("{'ID':'v3','Type':'Voucher'}") }, useTransaction: true);
 			Assert.Equal(new[] { "new", null }, store.Tickets().Select(t => t.Name));
 			store.DeleteVouchersAndChildren(store.Tickets().Cast<Voucher>().Where(v => v.ID == "v1").ToList());
-			store.SaveToCache().Wait();
+			await store.SaveToCache();
 
 			Device.Boot(typeof(CoreApplication).Assembly, DeviceData);
 			Device.CreateApp();
