@@ -306,7 +306,7 @@ namespace Android.App
 				+ (Current.Window.Flags.HasFlag(WindowManagerFlags.Secure) ? " secure" : "") + " ==");
 			foreach (var (view, depth) in VisibleViews()) sb.AppendLine(new string(' ', depth * 2) + Describe(view));
 			ShownDialogs().ForEach(d => sb.AppendLine(d.ToString()));
-			if (Snackbar != null) sb.AppendLine(Snackbar.ToString());
+			if (Snackbar != null && Snackbar.OnCurrentActivity) sb.AppendLine(Snackbar.ToString());
 			if (openMenu != null) sb.AppendLine("menu:" + string.Concat(((Menu)openMenu).Items.Where(i => i.IsVisible).Select(i => " [" + i.Title + "]")));
 			lock (events) { events.ForEach(e => sb.AppendLine(e)); events.Clear(); }
 			return sb.ToString();
@@ -333,7 +333,7 @@ namespace Android.App
 				dialog.Click(key);
 				return true;
 			}
-			if (Snackbar != null && Snackbar.ActionText == key)
+			if (Snackbar != null && Snackbar.OnCurrentActivity && Snackbar.ActionText == key)
 			{
 				Snackbar.Act();
 				return true;

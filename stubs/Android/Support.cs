@@ -327,6 +327,7 @@ namespace Android.Support.Design.Widget
 		public static Snackbar Make(View view, string text, int duration) => new Snackbar { view = view, Text = text };
 		public Snackbar SetAction(string text, Action<View> listener) { ActionText = text; action = listener; return this; }
 		public bool IsShown => Device.Snackbar == this;
+		internal bool OnCurrentActivity => view.Context == Device.Current;
 		public void Show() => Device.Snackbar = this;
 		public void Dismiss() { if (IsShown) Device.Snackbar = null; }
 
