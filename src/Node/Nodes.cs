@@ -96,6 +96,10 @@ namespace Core.Node
 
 		DateTime Date(string field)
 		{
+			if (this[field] == null)
+			{
+				return DateTime.MinValue;
+			}
 			try
 			{
 				return this[field].ToUTCDateTime();

@@ -53,6 +53,7 @@ namespace Android.App
 		public static void Boot(Assembly app, string dataDir)
 		{
 			AppAssembly = app;
+			resourceClass = null;
 			DataDir = dataDir;
 			ResourcesDir = Path.Combine(AppContext.BaseDirectory, "Resources");
 			AssetsDir = Path.Combine(AppContext.BaseDirectory, "Assets");
@@ -233,7 +234,11 @@ namespace Android.App
 
 		// Resources: ids are the app's Resource class's constants, values come from values/*.xml.
 
-		static Type ResourceClass(string kind) => AppAssembly.GetTypes().First(t => t.Name == "Resource" && t.Namespace != "Android").GetNestedType(kind);
+		static Type resourceClass;
+		static readonly Dictionary<string, Type> viewTypes = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+
+		static Type ResourceClass(string kind)
+			=> (resourceClass = resourceClass ?? AppAssembly.GetTypes().First(t => t.Name == "Resource" && t.Namespace != "Android")).GetNestedType(kind);
 
 		internal static string ResourceName(string kind, int id) => ResourceClass(kind).GetFields().First(f => (int)f.GetValue(null) == id).Name;
 
@@ -254,7 +259,13 @@ namespace Android.App
 			return value.EndsWith("px") ? (int)number : (int)(number * Density + 0.5f);
 		}
 
-		internal static Type ViewType(string name) => AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetTypes().FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))).FirstOrDefault(t => t != null);
+		// Looked up once per element name, in every loaded assembly.
+		internal static Type ViewType(string name)
+		{
+			if (!viewTypes.TryGetValue(name, out Type type))
+				viewTypes[name] = type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetTypes().FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))).FirstOrDefault(t => t != null);
+			return type;
+		}
 
 		// The screen: visible views as an indented tree, then dialogs, the snackbar, the menu and
 		// what happened since the last print.
@@ -381,7 +392,7 @@ namespace Android.App
 		public static void Back() => Run(() =>
 		{
 			if (openMenu != null) openMenu = null;
-			else if (ShownDialogs().Count > 0) ShownDialogs().Last().Dismiss();
+			else if (ShownDialogs().LastOrDefault() is Dialog dialog) dialog.Dismiss();
 			else Current?.OnBackPressed();
 		});
 	}

@@ -29,6 +29,9 @@ namespace Core.Tests
 
 		static TicketWalletActivity Wallet => Current<TicketWalletActivity>();
 
+		static System.Timers.Timer VoucherTimer(TicketWalletActivity wallet)
+			=> (System.Timers.Timer)typeof(TicketWalletActivity).GetField("timerVouchers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wallet);
+
 		static void ResetTickets()
 		{
 			Device.Menu();
@@ -156,8 +159,7 @@ namespace Core.Tests
 			StoreVouchers(Voucher("used", ",\"Activated\":\"2026-01-01T00:00:00Z\"" + ExpiredDaysAgo(1)));
 			StartSignedIn();
 			Device.Run(() => App.ActivatedTickets["used"] = new System.Collections.Generic.Dictionary<string, string>());
-			var timer = (System.Timers.Timer)typeof(TicketWalletActivity).GetField("timerVouchers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Wallet);
-			timer.Interval = 100;
+			VoucherTimer(Wallet).Interval = 100;
 			ScreenWith("\"Active (1)\"", "\"Available (2)\"", "\"Expired (3)\"");
 			Assert.Empty(App.ActivatedTickets);
 		}
@@ -199,7 +201,7 @@ namespace Core.Tests
 		{
 			StartSignedIn();
 			TicketWalletActivity wallet = Wallet;
-			var timer = (System.Timers.Timer)typeof(TicketWalletActivity).GetField("timerVouchers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wallet);
+			var timer = VoucherTimer(wallet);
 			ICoreActivity root = new CycleHireActivity { activityRefTrackingID = "root" };
 			Device.Run(() => { App.ActivityReferenceTracker.Insert(0, root); wallet.BitmapCache["icon"] = Bitmap.CreateScaledBitmap(null, 1, 1, true); });
 			Start("ABS_Browser_Activity");
