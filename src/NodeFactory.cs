@@ -77,9 +77,13 @@ namespace Core
 			});
 		}
 
+		/// <summary>
+		/// Reports an activation. The answer is handed on on the UI thread: its caller changes
+		/// app.ActivatedTickets, which the UI thread changes too.
+		/// </summary>
 		public static void ActivateServerTicket(Activity activity, Dictionary<string, string> ticket, Action<IEnumerable<INode>> onDone)
 		{
-			Send(activity, "activate", ticket, onDone, ex => Utilities.ConsoleLog(ex.Message));
+			Send(activity, "activate", ticket, nodes => activity.RunOnUiThread(() => onDone(nodes)), ex => Utilities.ConsoleLog(ex.Message));
 		}
 
 		/// <summary>
