@@ -33,11 +33,12 @@ namespace Core
 		}
 
 		/// <summary>
-		/// Available vouchers tagged Ticket_AutoActivate are activated now, on this device.
+		/// The store's available vouchers (not expired, not activated) tagged Ticket_AutoActivate are
+		/// activated now, on this device.
 		/// </summary>
 		public static void AutoActivateVouchers(CoreApplication app)
 		{
-			foreach (Voucher voucher in app.ListAvailableVouchers.Where(v => v.Tags.ContainsKey("Ticket_AutoActivate")))
+			foreach (Voucher voucher in app.NodeStore.Tickets().OfType<Voucher>().Where(v => !v.IsExpired(DateTime.UtcNow) && v.Activated == DateTime.MinValue && v.Tags.ContainsKey("Ticket_AutoActivate")))
 			{
 				voucher["Activated"] = DateTime.UtcNow.ToString("u");
 				voucher[Voucher.ActivatedOnDevice] = "true";

@@ -110,7 +110,7 @@ namespace Core.Node
 			}
 		}
 
-		bool IsExpired(DateTime now)
+		internal bool IsExpired(DateTime now)
 		{
 			return ForceExpired || (Expiry != DateTime.MinValue && Expiry < now);
 		}

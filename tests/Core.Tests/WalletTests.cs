@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using Android.App;
 using Android.Graphics;
 using Xunit;
@@ -100,13 +101,16 @@ namespace Core.Tests
 			StoreVouchers(Voucher("gone"));
 			StartSignedIn();
 			ResetTickets();
-			string screen = ScreenWith("\"Active (1)\"", "\"Available (2)\"", "\"Expired (2)\"", "TextView \"Day ticket\"");
+			ScreenWith("\"Active (2)\"", "\"Available (1)\"", "\"Expired (2)\"");
+			Assert.True(Device.Tap("Active (2)"));
+			string screen = ScreenWith("\"Active (2)\" fg=#FFFFEB3B", "TextView \"Day ticket\"");
 			Assert.DoesNotContain("[Login]", screen);
 			Assert.DoesNotContain(App.NodeStore.Tickets(), t => t.ID == "gone");
+			Assert.True(Device.WaitFor(() => JsonNode.Parse(File.ReadAllText(Path.Combine(ServerData, "vouchers.json"))).AsArray().Single(v => (string)v["ID"] == "v-day")["Activated"] != null));
 
 			Device.Network = "offline";
 			ResetTickets();
-			ScreenWith("toast: Unable to contact the server", "\"Active (1)\"");
+			ScreenWith("toast: Unable to contact the server", "\"Active (2)\"");
 			Device.Menu();
 			Assert.True(Device.Tap("Home"));
 			ScreenWith("finished: TicketWalletActivity");
@@ -180,7 +184,7 @@ namespace Core.Tests
 			Start("ABS_Browser_Activity");
 			Device.Run(() => { App.ResetTicketsOnResume = true; });
 			Device.Back();
-			ScreenWith("\"Available (2)\"");
+			ScreenWith("\"Active (2)\"", "\"Available (1)\"");
 			Start("ABS_Browser_Activity");
 			Device.Run(() => App.ReturnToRoot = true);
 			Device.Back();
