@@ -105,7 +105,10 @@ namespace Core.Node
 			await cacheLock.WaitAsync();
 			try
 			{
-				await File.WriteAllTextAsync(CachePath, json);
+				// Written aside and moved into place, so a start never reads a half-written cache.
+				string partPath = CachePath + "." + Guid.NewGuid();
+				await File.WriteAllTextAsync(partPath, json);
+				File.Move(partPath, CachePath, true);
 			}
 			finally
 			{
