@@ -132,14 +132,9 @@ namespace Core
 				NodeStore.Add(results);
 				tvContextViewName.Text = node.Name;
 				layoutContextViewFlow.RemoveAllViews();
-				// An empty flow layout can't be laid out, so it is only added with children.
-				List<INode> children = results.Skip(1).ToList();
-				if (children.Count > 0)
-				{
-					CycleHireFlowLayout flowLayout = new CycleHireFlowLayout(this);
-					children.ForEach(child => flowLayout.AddView(new TextView(this) { Text = child.Name }));
-					layoutContextViewFlow.AddView(flowLayout);
-				}
+				CycleHireFlowLayout flowLayout = new CycleHireFlowLayout(this);
+				results.Skip(1).ToList().ForEach(child => flowLayout.AddView(new TextView(this) { Text = child.Name }));
+				layoutContextViewFlow.AddView(flowLayout);
 				// Opened after the layout pass, so the panel knows its content's height.
 				contextViewLayout.Post(contextViewLayout.AnimateOpenContextView);
 			}), ex => Utilities.ConsoleLog(ex.Message));

@@ -82,8 +82,6 @@ namespace Core
                 int childWidth = child.MeasuredWidth;
                 int childHeight = child.MeasuredHeight;
 
-                rowMaxHeight = Math.Max(childHeight, rowMaxHeight);
-
                 // A child wraps when its width plus the width already used plus the right padding
                 // exceeds the width. Example: width 300, padding 10 on each side, 200 used, child
                 // 100: 100 + 200 + 10 = 310, so it wraps.
@@ -93,6 +91,7 @@ namespace Core
                     heightUsed += paddingVertical + rowMaxHeight;
                     rowMaxHeight = childHeight;
                 }
+                rowMaxHeight = Math.Max(childHeight, rowMaxHeight);
 
                 // The gap is added after every child, so the wrap test counts it even after the
                 // last child in a row.
@@ -126,7 +125,6 @@ namespace Core
 
                 int childw = child.MeasuredWidth;
                 int childh = child.MeasuredHeight;
-                rowHeight = Math.Max(childh, rowHeight);
 
                 // This uses the same wrap rule as OnMeasure, so rows land where the measured
                 // height allowed for them.
@@ -137,6 +135,7 @@ namespace Core
                     rowHeight = childh;
                     rowNo = rowNo + 1;
                 }
+                rowHeight = Math.Max(childh, rowHeight);
 
                 Console.WriteLine(childNo + ". child Id: " + child.Id + " rowNo: " + rowNo + " childHeight: " + childh);
                 mvs.Add(new MeasuredView(child, rowNo, childh));
@@ -153,7 +152,7 @@ namespace Core
                 {
                     MeasuredView MaxMeasuredView = mvs.Where(mv => mv.rowNo == row).MaxBy(mv => mv.measuredHeight);
 
-                    Console.WriteLine("row: " + row + " maxMeasuredView: " + MaxMeasuredView.measuredHeight);
+                    Console.WriteLine("row: " + row + " maxMeasuredView: " + MaxMeasuredView?.measuredHeight);
 
                     mvs.ForEach(mv =>
                     {

@@ -81,18 +81,16 @@ namespace Core
                     float aspectRatio = (float)nodeImage.SizeY / (float)nodeImage.SizeX;
                     imageViewWidthPx = Convert.ToInt32(this.fragIntWidthPx);
                     imageViewHeightPx = Convert.ToInt32(aspectRatio * imageViewWidthPx);
-
-                    imgView.LayoutParameters.Width = imageViewWidthPx;
-                    imgView.LayoutParameters.Height = imageViewHeightPx;
                 }
                 // restoring a previous state: use old dimensions from bundle
                 else
                 {
-                    // On restore only the stored sizes are read; the view's LayoutParameters are
-                    // not resized here, so the image view keeps its default size.
                     imageViewWidthPx = savedInstanceState.GetInt("imageViewWidthPx");
                     imageViewHeightPx = savedInstanceState.GetInt("imageViewHeightPx");
                 }
+
+                imgView.LayoutParameters.Width = imageViewWidthPx;
+                imgView.LayoutParameters.Height = imageViewHeightPx;
 
                 if (node.HasTags() && node.Tags.ContainsKey("Style.Cell.CenterVertically"))
                 {
@@ -120,11 +118,10 @@ namespace Core
         {
             // Image loads off the UI thread into the given view at the computed pixel size; errors
             // in the task are not observed.
-            Task loadImageTask = new Task(async () =>
+            Task loadImageTask = Task.Run(async () =>
             {
                 await BrowserViewHelper.GetImageViewImage(this.cycleHireActivity, imgView, this.nodeImage.Uri, imageViewWidthPx, imageViewHeightPx, true); 
             });
-            loadImageTask.Start();
         }
     }
 }

@@ -121,7 +121,7 @@ namespace Core
                         // The load runs in a background task so view creation does not wait for
                         // the image. The task is fire-and-forget: its failures are not observed
                         // here, and it may still finish after the fragment's view is gone.
-                        Task loadIconTask = new Task(async () =>
+                        Task loadIconTask = Task.Run(async () =>
                         {
                             await BrowserViewHelper.GetImageViewImage
                              (
@@ -133,7 +133,6 @@ namespace Core
                                 true
                              );
                         });
-                        loadIconTask.Start();
                         imgLeft.Visibility = ViewStates.Visible;
                     }
 

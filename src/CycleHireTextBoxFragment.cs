@@ -149,6 +149,7 @@ namespace Core
 								{
 									try
 									{
+										Activity.RunOnUiThread(() => { progressBar.Visibility = ViewStates.Invisible; });
 										if (results != null && results.Count() > 0)
 										{
 											app.NodeStore.Add(results, useTransaction: true);
@@ -156,8 +157,6 @@ namespace Core
 
 											List<string> childIDs = new List<string>();
 											childIDs.Add(node.ID);
-
-											Activity.RunOnUiThread(() => { progressBar.Visibility = ViewStates.Invisible; });
 
 											// The first result is not passed on. Only the results
 											// after it refresh the list, targeted at this node's
@@ -177,6 +176,7 @@ namespace Core
 								},
 								ex =>
 								{
+									Activity.RunOnUiThread(() => { progressBar.Visibility = ViewStates.Invisible; });
 									isGettingResults = false;
 									timerAutoComplete.Stop();
 								});
@@ -226,7 +226,8 @@ namespace Core
 
 						if (inputtedValue != editText.Text)
 						{
-							
+							// Restarted, so the fetch waits for a pause after the last change.
+							timerAutoComplete.Stop();
 							timerAutoComplete.Start();
 						}
 					}
@@ -243,6 +244,13 @@ namespace Core
 			}
 
 			return view;
+		}
+
+		public override void OnDestroyView()
+		{
+			// The view that typing starts the timer from is gone, so its pending fetch goes too.
+			timerAutoComplete?.Dispose();
+			base.OnDestroyView();
 		}
 
 		public override void OnResume()
@@ -344,14 +352,14 @@ namespace Core
 						break;
 
 					case "Email":
-						editText.InputType = Android.Text.InputTypes.TextFlagNoSuggestions | Android.Text.InputTypes.TextVariationEmailAddress;
+						editText.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagNoSuggestions | Android.Text.InputTypes.TextVariationEmailAddress;
 						break;
 
 					case "Uppercase":
 						// Uppercases only text present now. The stored value loaded by
 						// PopulateEditText below is not converted.
 						editText.Text = editText.Text.ToUpper();
-						editText.InputType = Android.Text.InputTypes.TextFlagCapCharacters;
+						editText.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagCapCharacters;
 						break;
 
 					default:
@@ -368,7 +376,7 @@ namespace Core
 			if (nodeTextBox.Password)
 			{
 				editText.TransformationMethod = PasswordTransformationMethod.Instance;
-				editText.InputType = Android.Text.InputTypes.TextFlagNoSuggestions | Android.Text.InputTypes.TextVariationPassword;
+				editText.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagNoSuggestions | Android.Text.InputTypes.TextVariationPassword;
 			}
 			else
 			{

@@ -558,9 +558,8 @@ namespace Core
 			Settings.SerializeActivatedTickets(this, app.ActivatedTickets);
 
 			NodeFactory.ActivateServerTicket(this, dict, (obj) => {
-				// FirstOrDefault gives null when the reply is empty, and reading Name from null
-				// throws here.
-				if (obj.FirstOrDefault().Name == "OK")
+				// An empty reply keeps the record, as a rejected one does.
+				if (obj.FirstOrDefault()?.Name == "OK")
 				{
 					app.ActivatedTickets.Remove(voucherNode.ID);
 				}
@@ -784,11 +783,11 @@ namespace Core
 			try
 			{
 				// Unregistering from the tracker is skipped while the app is exiting, or when this
-				// is the only activity tracked. SingleOrDefault throws if more than one entry
-				// shares this tracking ID, and that exception is swallowed by the catch below.
+				// is the only activity tracked. Another instance may share this tracking ID, so
+				// this instance itself is removed.
 				if (!app.AppIsExitting && app.ActivityReferenceTracker.Count > 1)
 				{
-					ICoreActivity activityToRemove = app.ActivityReferenceTracker.SingleOrDefault(a => a.activityRefTrackingID == this.activityRefTrackingID);
+					ICoreActivity activityToRemove = app.ActivityReferenceTracker.SingleOrDefault(a => a == this);
 					if (activityToRemove != null)
 					{
 						app.ActivityReferenceTracker.Remove(activityToRemove);
@@ -1221,6 +1220,7 @@ namespace Core
         {
             RunOnUiThread(() =>
             {
+                pd.SetTitle(Title);
                 pd.SetMessage(Message);
                 pd.Indeterminate = true;
                 pd.SetCancelable(IsCancelable);

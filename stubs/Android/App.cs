@@ -263,11 +263,13 @@ namespace Android.App
 	public class ProgressDialog : Dialog
 	{
 		public ProgressDialog(Context context) { Owner = context; }
+		public string Title { get; private set; }
 		public string Message { get; private set; }
 		public bool Indeterminate { get; set; }
+		public void SetTitle(string title) => Title = title;
 		public void SetMessage(string message) => Message = message;
 		public void SetCancelable(bool flag) { }
 		public void SetCanceledOnTouchOutside(bool cancel) { }
-		public override string ToString() => "progress: " + Message;
+		public override string ToString() => "progress: " + Title + ": " + Message;
 	}
 }

@@ -36,6 +36,7 @@ namespace Android.Support.V4.App
 		public virtual void OnActivityCreated(Bundle savedInstanceState) { }
 		public virtual void OnResume() { }
 		public virtual void OnSaveInstanceState(Bundle outState) { }
+		public virtual void OnDestroyView() { }
 	}
 
 	public class FragmentManager : Java.Lang.Object
@@ -67,6 +68,7 @@ namespace Android.Support.V4.App
 		{
 			fragments.Remove(fragment);
 			fragment.View?.Parent?.RemoveView(fragment.View);
+			fragment.OnDestroyView();
 		}
 
 		static void Resume(Fragment fragment)

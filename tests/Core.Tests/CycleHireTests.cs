@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Android.App;
 using Android.Views;
 using Android.Widget;
@@ -21,6 +23,12 @@ namespace Core.Tests
 			Assert.Equal(1, screen.Split("hint=\"Search\"").Length - 1);
 			var slider = Device.Run(() => Device.Current.FindViewById<LinearLayout>(Resource.Id.layoutSlider));
 			Assert.Equal(550, slider.GetChildAt(slider.ChildCount - 1).Height);
+			// Images that fail to download leave their tiles empty.
+			File.Delete(Path.Combine(ServerData, "images", "map.png"));
+			File.Delete(Path.Combine(ServerData, "images", "bike.png"));
+			Start("CycleHireActivity", "NodeID=cyclehire");
+			Thread.Sleep(500);
+			ScreenWith("ImageView [1080x810]", "ImageView [138x138]");
 		}
 
 		[Fact]
@@ -29,15 +37,15 @@ namespace Core.Tests
 			Device.CreateApp();
 			Device.Run(() => App.FormValues["member"] = "M-2002");
 			Start("CycleHireActivity", "NodeID=cyclehire");
-			ScreenWith("EditText \"M-2002\" hint=\"Member\" input=ClassText read-only [124x98]", "hint=\"PIN\" input=TextVariationPassword, TextFlagNoSuggestions password");
+			ScreenWith("EditText \"M-2002\" hint=\"Member\" input=ClassText read-only [124x98]", "hint=\"PIN\" input=ClassText, TextVariationPassword, TextFlagNoSuggestions password");
 			Assert.True(Device.Type("Email", "not an address"));
-			ScreenWith("EditText \"not an address\" hint=\"Email\" input=TextVariationEmailAddress, TextFlagNoSuggestions tint=#FFFF0000");
+			ScreenWith("EditText \"not an address\" hint=\"Email\" input=ClassText, TextVariationEmailAddress, TextFlagNoSuggestions tint=#FFFF0000");
 			Assert.Equal("", App.FormValues["email"]);
 			Assert.True(Device.Type("Email", "a@b.com"));
-			Assert.Contains("EditText \"a@b.com\" hint=\"Email\" input=TextVariationEmailAddress, TextFlagNoSuggestions [", Device.Print());
+			Assert.Contains("EditText \"a@b.com\" hint=\"Email\" input=ClassText, TextVariationEmailAddress, TextFlagNoSuggestions [", Device.Print());
 			Assert.Equal("a@b.com", App.FormValues["email"]);
 			Assert.True(Device.Type("Email", ""));
-			Assert.Contains("EditText \"\" hint=\"Email\" input=TextVariationEmailAddress, TextFlagNoSuggestions [", Device.Print());
+			Assert.Contains("EditText \"\" hint=\"Email\" input=ClassText, TextVariationEmailAddress, TextFlagNoSuggestions [", Device.Print());
 		}
 
 		[Fact]
@@ -50,6 +58,11 @@ namespace Core.Tests
 			string screen = ScreenWith(KingsCross);
 			Assert.DoesNotContain("Victoria", screen);
 			Assert.Equal("king", App.FormValues["search"]);
+			// A failed fetch hides the progress bar again.
+			File.WriteAllText(Path.Combine(ServerData, "nodes.json"), "[]");
+			Assert.True(Device.Type("Search", "kings"));
+			Thread.Sleep(1500);
+			Assert.True(Device.WaitFor(() => !Device.Print().Contains("ProgressBar")));
 		}
 
 		[Fact]
@@ -57,6 +70,10 @@ namespace Core.Tests
 		{
 			Start("CycleHireActivity", "NodeID=cyclehire");
 			ScreenWith(KingsCross);
+			Assert.True(Device.Tap("Victoria"));
+			ScreenWith("TextView #tvContextViewName \"Victoria\"", "Button #btnNavigate \"Navigate\"");
+			Assert.True(Device.SwipeDown("contextViewContent"));
+			ScreenWith("LinearLayout #layoutSlider");
 			Assert.True(Device.Tap("Kings Cross"));
 			string screen = ScreenWith("TextView #tvContextViewName \"Kings Cross\"", "TextView \"Dock 2 with an e-bike\"", "Button #btnNavigate \"Navigate\"");
 			Assert.DoesNotContain("layoutSlider", screen);
