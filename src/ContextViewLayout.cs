@@ -133,7 +133,6 @@ namespace Core
 
         public override bool OnInterceptTouchEvent(MotionEvent ev)
         {
-            var action = (int)ev.ActionMasked;
             // The detector watches the touches, but the base result is returned, so children keep
             // getting their events.
             gestureDetector.OnTouchEvent(ev);

@@ -29,13 +29,12 @@ namespace Core
 
         public static CycleHireImageFragment newInstance(INode node, float parentRowWidth, int nodePercentageWidth)
         {
-            CycleHireImageFragment frag = new CycleHireImageFragment
+            return new CycleHireImageFragment
             {
                 node = node,
                 rowWidth = parentRowWidth,
                 nodePercentageWidth = nodePercentageWidth
             };
-            return frag;
         }
 
         public override void OnSaveInstanceState(Bundle savedInstanceState)
@@ -118,7 +117,7 @@ namespace Core
         {
             // Image loads off the UI thread into the given view at the computed pixel size; errors
             // in the task are not observed.
-            Task loadImageTask = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 await BrowserViewHelper.GetImageViewImage(this.cycleHireActivity, imgView, this.nodeImage.Uri, imageViewWidthPx, imageViewHeightPx, true); 
             });

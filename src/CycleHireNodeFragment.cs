@@ -34,13 +34,12 @@ namespace Core
         /// </summary>
         public static CycleHireNodeFragment newInstance(INode node, float parentRowWidth, int nodePercentageWidth)
         {
-            CycleHireNodeFragment frag = new CycleHireNodeFragment
+            return new CycleHireNodeFragment
             {
                 node = node,
                 rowWidth = parentRowWidth,
                 nodePercentageWidth = nodePercentageWidth
             };
-            return frag;
         }
 
         public override void OnSaveInstanceState(Bundle savedInstanceState)
@@ -85,13 +84,11 @@ namespace Core
                         int imgViewWidthPx = 0;
                         int imgViewHeightPx = 0;
 
-                        int imgLeftViewId = 0;
                         // The id is assigned even when the icon is not added, because the text
                         // views below anchor RightOf this id. Without an icon the image view is
                         // never added to layoutInner, so that rule has no sibling to resolve
                         // against.
                         imgLeft.Id = View.GenerateViewId();
-                        imgLeftViewId = imgLeft.Id;
                         imgLeft.SetScaleType(ImageView.ScaleType.FitCenter);
                         layoutInner.AddView(imgLeft);
 
@@ -121,7 +118,7 @@ namespace Core
                         // The load runs in a background task so view creation does not wait for
                         // the image. The task is fire-and-forget: its failures are not observed
                         // here, and it may still finish after the fragment's view is gone.
-                        Task loadIconTask = Task.Run(async () =>
+                        Task.Run(async () =>
                         {
                             await BrowserViewHelper.GetImageViewImage
                              (

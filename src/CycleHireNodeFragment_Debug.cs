@@ -32,9 +32,7 @@ namespace Core
 			DisplayMetrics metrics = new DisplayMetrics();
 			display.GetMetrics(metrics);
 
-			LinearLayout fragmentView = GenerateNodeFragment(metrics.WidthPixels, "meh");
-
-			return fragmentView;
+			return GenerateNodeFragment(metrics.WidthPixels, "meh");
 		}
 
 		public LinearLayout GenerateNodeFragment(int widthPixels, string childName)

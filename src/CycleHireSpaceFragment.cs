@@ -17,8 +17,7 @@ namespace Core
 
 		public static CycleHireSpaceFragment newInstance()
 		{
-			CycleHireSpaceFragment tba = new CycleHireSpaceFragment();
-			return tba;
+			return new CycleHireSpaceFragment();
 		}
 		#endregion
 

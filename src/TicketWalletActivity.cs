@@ -377,7 +377,7 @@ namespace Core
 			adapter.AddFragment(activeListFragment, app.Localisation.GetStringWithKey("Active"));
 			adapter.AddFragment(availableListFragment, app.Localisation.GetStringWithKey("Available"));
 			adapter.AddFragment(expiredListFragment, app.Localisation.GetStringWithKey("Expired"));
-			viewPager.Adapter = (Android.Support.V4.View.PagerAdapter)adapter;
+			viewPager.Adapter = adapter;
 			viewPager.SetCurrentItem(defaultTabIndex, true);
 
             // A limit of 2 keeps all three pages alive next to the current one, so the list
@@ -794,7 +794,7 @@ namespace Core
 					}
 				}
 			}
-			catch (System.Exception ex)
+			catch (System.Exception)
 			{
 			}
 
