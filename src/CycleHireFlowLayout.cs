@@ -150,9 +150,9 @@ namespace Core
             {
                 for (int row = 0; row <= rowNo; row++)
                 {
-                    MeasuredView MaxMeasuredView = mvs.Where(mv => mv.rowNo == row).MaxBy(mv => mv.measuredHeight);
+                    MeasuredView maxMeasuredView = mvs.Where(mv => mv.rowNo == row).MaxBy(mv => mv.measuredHeight);
 
-                    Console.WriteLine("row: " + row + " maxMeasuredView: " + MaxMeasuredView?.measuredHeight);
+                    Console.WriteLine("row: " + row + " maxMeasuredView: " + maxMeasuredView?.measuredHeight);
 
                     mvs.ForEach(mv =>
                     {
@@ -160,7 +160,7 @@ namespace Core
                         {
                             // Every visible child must be a TextView, or this cast throws.
                             Android.Widget.TextView tv = (Android.Widget.TextView)mv.view;
-                            tv.SetHeight(MaxMeasuredView.measuredHeight);
+                            tv.SetHeight(maxMeasuredView.measuredHeight);
                         }
                     });
                 }

@@ -11,15 +11,12 @@ using System.Threading.Tasks;
 
 namespace Core
 {
-    #region explaind
     /*
-     * Here is a fragment: CyclehireNodeFragment.cs.
     Each fragment will represent a Node and will contain the following:
     1) image/icon of Node (i.e. car)
     2) name of node
     3) relative width in percent (i.e. 100% full width, 50% - 1/2 width, etc.)
     */
-    #endregion
 
     public class CycleHireNodeFragment : CycleHireBaseFragment
     {

@@ -54,13 +54,13 @@ namespace Core
 
 		public static CycleHireTextBoxFragment newInstance(INode node, float parentRowWidth, int nodePercentageWidth, bool isInToolbar = false)
 		{
-			CycleHireTextBoxFragment tba = new CycleHireTextBoxFragment();
-			tba.node = node;
-			tba.rowWidth = parentRowWidth;
-			tba.nodePercentageWidth = nodePercentageWidth;
+			CycleHireTextBoxFragment frag = new CycleHireTextBoxFragment();
+			frag.node = node;
+			frag.rowWidth = parentRowWidth;
+			frag.nodePercentageWidth = nodePercentageWidth;
 			// When true, SetUpView applies the full-width toolbar layout and colours.
-			tba.isInToolbar = isInToolbar;
-			return tba;
+			frag.isInToolbar = isInToolbar;
+			return frag;
 		}
 		#endregion
 
@@ -412,11 +412,11 @@ namespace Core
 		{
 			// A stored form value wins over node.Value. A whitespace-only stored value counts as
 			// absent.
-			string strTemp = (app.FormValues.ContainsKey(nodeTextBox.ID)) ? app.FormValues[nodeTextBox.ID] : string.Empty;
+			string storedValue = (app.FormValues.ContainsKey(nodeTextBox.ID)) ? app.FormValues[nodeTextBox.ID] : string.Empty;
 
-			if (!string.IsNullOrWhiteSpace(strTemp))
+			if (!string.IsNullOrWhiteSpace(storedValue))
 			{
-				editText.Text = strTemp;
+				editText.Text = storedValue;
 			}
 			else if(!string.IsNullOrEmpty(nodeTextBox.Value))
 			{
@@ -432,11 +432,11 @@ namespace Core
 
 		public void PopulateEditTextOnResume()
 		{
-			string strTemp = (app.FormValues.ContainsKey(nodeTextBox.ID)) ? app.FormValues[nodeTextBox.ID] : string.Empty;
+			string storedValue = (app.FormValues.ContainsKey(nodeTextBox.ID)) ? app.FormValues[nodeTextBox.ID] : string.Empty;
 
-			if (!string.IsNullOrWhiteSpace(strTemp))
+			if (!string.IsNullOrWhiteSpace(storedValue))
 			{
-				editText.Text = strTemp;
+				editText.Text = storedValue;
 			}
 
 			// Unlike PopulateEditText, this only updates an existing key and never falls back to

@@ -172,8 +172,8 @@ namespace Core
 			// UpdateTabViewText to change the right label.
 			for (int i = 0; i < tabLayout.TabCount; i++)
 			{
-				TabLayout.Tab _tabPlay = tabLayout.GetTabAt(i);
-				_tabPlay.SetCustomView(adapter.GetTabView(i, actionBarShade));
+				TabLayout.Tab tab = tabLayout.GetTabAt(i);
+				tab.SetCustomView(adapter.GetTabView(i, actionBarShade));
 			}
 
 			StyleHeaderAndTabs();
